@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Mvc.RazorPages;
 
 namespace TELTATRO.WebInfrastructure.Areas.Auth.Pages;
 
-public class LoginModel : PageModel
+public partial class LoginModel : PageModel
 {
     public async Task OnGetAsync(string redirectUri, string authenticationScheme = OpenIdConnectDefaults.AuthenticationScheme)
     {

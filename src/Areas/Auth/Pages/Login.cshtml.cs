@@ -3,7 +3,7 @@ using Microsoft.Extensions.Logging;
 
 namespace TELTATRO.WebInfrastructure.Areas.Auth.Pages;
 
-public class LoginModel(ILogger<LoginModel> logger) : PageModel
+public partial class LoginModel(ILogger<LoginModel> logger) : PageModel
 {
     private readonly ILogger _logger = logger;
 }

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Mvc.RazorPages;
 
 namespace TELTATRO.WebInfrastructure.Areas.Auth.Pages;
 
-public class LogoutModel : PageModel
+public partial class LogoutModel : PageModel
 {
     public async Task OnGetAsync(string authenticationScheme = OpenIdConnectDefaults.AuthenticationScheme)
     {

@@ -6,7 +6,7 @@ using Microsoft.Extensions.Logging;
 
 namespace TELTATRO.WebInfrastructure.Areas.Auth.Pages;
 
-public class LogoutModel(ILogger<LogoutModel> logger) : PageModel
+public partial class LogoutModel(ILogger<LogoutModel> logger) : PageModel
 {
     private readonly ILogger _logger = logger;
 }
