@@ -1,3 +1,5 @@
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Authentication.OpenIdConnect;
 using TELTATRO.WebInfrastructure.Example.Components;
 using TELTATRO.WebInfrastructure.Extensions;
 using TELTATRO.WebInfrastructure.Stubs;
@@ -7,6 +9,17 @@ var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();
 
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+builder.Services.AddRazorPages();
+builder.Services.AddCascadingAuthenticationState();
+builder.Services.AddAuthentication(options =>
+    {
+        options.DefaultScheme = CookieAuthenticationDefaults.AuthenticationScheme;
+        options.DefaultChallengeScheme = OpenIdConnectDefaults.AuthenticationScheme;
+        options.DefaultSignOutScheme = OpenIdConnectDefaults.AuthenticationScheme;
+    })
+    .AddCookie()
+    .AddScheme<StandInSignInOptions, StandInSignInHandler>(OpenIdConnectDefaults.AuthenticationScheme,
+        options => builder.Configuration.GetSection("SignIn").Bind(options));
 
 var errorLogger = new HostErrorLogger();
 var dynamicComponentsFolder = Path.Combine(builder.Environment.ContentRootPath, builder.Configuration["DynamicComponentsFolder"] ?? "");
@@ -16,8 +29,11 @@ var app = builder.Build();
 errorLogger.Logger = app.Services.GetRequiredService<ILogger<HostErrorLogger>>();
 
 app.UseDynamicComponents();
+app.UseAuthentication();
+app.UseAuthorization();
 app.UseAntiforgery();
 app.MapStaticAssets();
+app.MapRazorPages();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 
 app.Run();
