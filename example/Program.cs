@@ -1,7 +1,10 @@
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.OpenIdConnect;
+using TELTATRO.Common.Logging;
+using TELTATRO.Common.Tenancy;
 using TELTATRO.WebInfrastructure.Example.Components;
 using TELTATRO.WebInfrastructure.Extensions;
+using TELTATRO.WebInfrastructure.SessionState;
 using TELTATRO.WebInfrastructure.Stubs;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -24,6 +27,11 @@ builder.Services.AddAuthentication(options =>
 var errorLogger = new HostErrorLogger();
 var dynamicComponentsFolder = Path.Combine(builder.Environment.ContentRootPath, builder.Configuration["DynamicComponentsFolder"] ?? "");
 builder.Services.AddDynamicComponents(errorLogger, dynamicComponentsFolder);
+
+builder.Services.AddHttpContextAccessor();
+builder.Services.AddSingleton<IErrorLogger>(errorLogger);
+builder.Services.AddSingleton<ITenantCatalog, ConfiguredTenantCatalog>();
+builder.Services.AddTenantValidatedUserSessionState(new UserSessionStateOptions { CookiePrefix = builder.Configuration["CookiePrefix"] ?? "" });
 
 var app = builder.Build();
 errorLogger.Logger = app.Services.GetRequiredService<ILogger<HostErrorLogger>>();
