@@ -107,9 +107,10 @@ public class AuthTests
     }
 
     [Theory]
-    [InlineData("/orders", "/Login?RedirectUri=/orders")]
-    [InlineData("", "/Login?RedirectUri=/")]
-    [InlineData("/_blazor", "/Login?RedirectUri=/")]
+    [InlineData("/orders", "/Login?RedirectUri=%2Forders")]
+    [InlineData("/orders?id=1&tab=2#top", "/Login?RedirectUri=%2Forders%3Fid%3D1%26tab%3D2%23top")]
+    [InlineData("", "/Login?RedirectUri=%2F")]
+    [InlineData("/_blazor", "/Login?RedirectUri=%2F")]
     public async Task RedirectToLogin_NavigatesToLoginWithOwnTarget(string redirectUri, string expected)
     {
         using var context = new BunitContext();

@@ -35,10 +35,11 @@ public class ExtensionsTests
     }
 
     [Fact]
-    public void ObjectToJsonHtmlString_KeepsPropertyNamesAndEscapesForJavaScript()
+    public void ObjectToJsonHtmlString_KeepsPropertyNamesAndEscapesForJavaScriptAndHtml()
     {
         var html = new { FirstName = "O'Neil", Note = "say \"hi\"" }.ObjectToJsonHtmlString().ToString();
 
-        Assert.Equal("{\\\"FirstName\\\":\\\"O\\u0027Neil\\\",\\\"Note\\\":\\\"say \\\\\\\"hi\\\\\\\"\\\"}", html);
+        Assert.DoesNotContain("\"", html);
+        Assert.Equal("{\\\"FirstName\\\":\\\"O\\u0027Neil\\\",\\\"Note\\\":\\\"say \\\\\\\"hi\\\\\\\"\\\"}", System.Net.WebUtility.HtmlDecode(html));
     }
 }

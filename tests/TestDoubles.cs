@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.Logging;
 using TELTATRO.Common.DynamicComponent;
 using TELTATRO.Common.Logging;
 using TELTATRO.Common.Navigation;
@@ -17,6 +18,10 @@ public class ReportComponent : ComponentBase, IDynamicComponent
     [Inject]
     public NavigationManager Navigation { get; set; } = default!;
 
+    // Hosts register loggers as the open generic ILogger<>.
+    [Inject]
+    public ILogger<ReportComponent> Logger { get; set; } = default!;
+
     [Parameter, Required]
     public string Title { get; set; } = "";
 
@@ -26,18 +31,24 @@ public class ReportComponent : ComponentBase, IDynamicComponent
     protected override void BuildRenderTree(RenderTreeBuilder builder) => builder.AddContent(0, $"{Title}: {Count}");
 }
 
-public class DashboardComponent : ComponentBase, IDynamicComponent
+// An abstract base in the plug-in is not itself a component.
+public abstract class MenuComponentBase : ComponentBase, IDynamicComponent
 {
-    public string Name => "Dashboard";
-    public string Page => "dashboard";
-    public MenuItem MenuItem => new TopMenuItem { Display = true };
+    public abstract string Name { get; }
+    public string Page => Name.ToLowerInvariant();
+    public abstract MenuItem MenuItem { get; }
 }
 
-public class SettingsComponent : ComponentBase, IDynamicComponent
+public class DashboardComponent : MenuComponentBase
 {
-    public string Name => "Settings";
-    public string Page => "settings";
-    public MenuItem MenuItem => new SecondaryMenuItem { Display = false };
+    public override string Name => "Dashboard";
+    public override MenuItem MenuItem => new TopMenuItem { Display = true };
+}
+
+public class SettingsComponent : MenuComponentBase
+{
+    public override string Name => "Settings";
+    public override MenuItem MenuItem => new SecondaryMenuItem { Display = false };
 }
 
 public sealed class RecordingErrorLogger : IErrorLogger

@@ -200,7 +200,7 @@ public class ComponentLoader(IComponentDependencyValidator dependencyValidator, 
         var it = typeof(IDynamicComponent);
 
         return GetLoadableTypes(asm)
-            .Where(type => it.IsAssignableFrom(type))
+            .Where(type => it.IsAssignableFrom(type) && !type.IsAbstract)
             .ToList();
     }
 }

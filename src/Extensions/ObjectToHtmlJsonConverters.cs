@@ -17,9 +17,9 @@ namespace TELTATRO.WebInfrastructure.Extensions
         public static IHtmlContent ObjectToJsonHtmlString(this System.Object obj)
         {
             // Newtonsoft keeps property names as declared. The JSON is escaped as a JavaScript
-            // string body without surrounding quotes, and HtmlString stops Razor from
-            // HTML-encoding it again.
-            return new HtmlString(HttpUtility.JavaScriptStringEncode(JsonConvert.SerializeObject(obj)));
+            // string body without surrounding quotes, then HTML-encoded so its quotes cannot end an
+            // attribute; HtmlString stops Razor from HTML-encoding it again.
+            return new HtmlString(HttpUtility.HtmlEncode(HttpUtility.JavaScriptStringEncode(JsonConvert.SerializeObject(obj))));
         }
     }
 }

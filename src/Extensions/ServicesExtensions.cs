@@ -44,9 +44,10 @@ public static class ServicesExtensions
             .ToList();
 
         // Types are matched by full name, so a same-named type from another loaded assembly counts
-        // as registered.
+        // as registered. A closed generic also matches its open generic registration.
         List<string> missingFullyQualifiedInjections = requiredInjections
-            .Where(injection => services.All(s => s.ServiceType.FullName != injection.FullName))
+            .Where(injection => services.All(s => s.ServiceType.FullName != injection.FullName
+                && (!injection.IsConstructedGenericType || s.ServiceType.FullName != injection.GetGenericTypeDefinition().FullName)))
             .Select(x => x.FullName)
             .ToList() ?? [];
 

@@ -25,7 +25,7 @@ namespace TELTATRO.WebInfrastructure.Components.Auth
             await Task.Delay(200);
             await InvokeAsync(() =>
             {
-                NavManager.NavigateTo("/Login?RedirectUri=" + RedirectURI, true);
+                NavManager.NavigateTo("/Login?RedirectUri=" + Uri.EscapeDataString(RedirectURI), true);
             });
         }
     }
