@@ -14,5 +14,5 @@ public interface IComponentLoader
 
     IDynamicComponent? GetComponentByName(string name);
 
-    IDynamicComponent? GetComponentByPage(string name);
+    IDynamicComponent? GetComponentByPage(string page);
 }

@@ -134,21 +134,17 @@ public class ComponentLoader(IComponentDependencyValidator dependencyValidator, 
 
         // SingleOrDefault throws when two components share a name and returns null when none
         // matches.
-        var componentInstance = Components.Select(x => CreateInstance(x)).SingleOrDefault(x => x.Name == name);
-        
-        return componentInstance;
+        return Components.Select(x => CreateInstance(x)).SingleOrDefault(x => x.Name == name);
     }
     
-    public IDynamicComponent? GetComponentByPage(string name)
+    public IDynamicComponent? GetComponentByPage(string page)
     {
         if (Components is null || !Components.Any())
         {
             return null;
         }
 
-        var componentInstance = Components.Select(x => CreateInstance(x)).SingleOrDefault(x => x.Page == name);
-        
-        return componentInstance;
+        return Components.Select(x => CreateInstance(x)).SingleOrDefault(x => x.Page == page);
     }
 
     private static IDynamicComponent CreateInstance(Type type)
@@ -197,10 +193,8 @@ public class ComponentLoader(IComponentDependencyValidator dependencyValidator, 
 
     private static IEnumerable<Type> GetTypesWithInterface(Assembly asm)
     {
-        var it = typeof(IDynamicComponent);
-
         return GetLoadableTypes(asm)
-            .Where(type => it.IsAssignableFrom(type) && !type.IsAbstract)
+            .Where(type => typeof(IDynamicComponent).IsAssignableFrom(type) && !type.IsAbstract)
             .ToList();
     }
 }
