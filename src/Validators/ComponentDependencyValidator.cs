@@ -10,15 +10,15 @@ public interface IComponentDependencyValidator
 /// </summary>
 public class ComponentDependencyValidator : IComponentDependencyValidator
 {
-    private readonly Action<Type> _validateFunc;
+    private readonly Action<Type> _validate;
 
     public ComponentDependencyValidator(Action<Type> validate)
     {
-        _validateFunc = validate;
+        _validate = validate;
     }
 
     public void Validate(Type component)
     {
-        _validateFunc.Invoke(component);
+        _validate.Invoke(component);
     }
 }
