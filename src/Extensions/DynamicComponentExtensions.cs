@@ -31,7 +31,6 @@ public static class DynamicComponentExtensions
             .GetProperties()
             .Where(prop => prop.GetCustomAttribute(typeof(RequiredAttribute)) != null)
             .Select(x => x.Name)
-            .ToList()
             .Where(p => !parameters.Keys.Contains(p))
             .ToList();
         // Only properties marked [Required] must be present; [Parameter] properties without it may

@@ -14,7 +14,7 @@ namespace TELTATRO.WebInfrastructure.Extensions
         /// Using Newtonsoft.Json since System.Text.Json would use camelCase for property names and we need TagHelper properties (which are PascalCase) to serialize Json using Newtonsoft.
         /// </summary>
         /// <param name="obj">The object that will gets converted to a Json Html Encoded HtmlString</param>
-        public static IHtmlContent ObjectToJsonHtmlString(this System.Object obj)
+        public static IHtmlContent ObjectToJsonHtmlString(this object obj)
         {
             // Newtonsoft keeps property names as declared. The JSON is escaped as a JavaScript
             // string body without surrounding quotes, then HTML-encoded so its quotes cannot end an

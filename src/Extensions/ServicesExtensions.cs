@@ -49,7 +49,7 @@ public static class ServicesExtensions
             .Where(injection => services.All(s => s.ServiceType.FullName != injection.FullName
                 && (!injection.IsConstructedGenericType || s.ServiceType.FullName != injection.GetGenericTypeDefinition().FullName)))
             .Select(x => x.FullName)
-            .ToList() ?? [];
+            .ToList();
 
         if (missingFullyQualifiedInjections.Any())
         {
